@@ -158,11 +158,16 @@ namespace MShowConvertor
             var ManagerDevices = Doc.Descendants("Device");
             foreach (var Device in ManagerDevices)
             {
-                // Ignores case but compares the whole name, so "Showmaster2" is skipped. Every
-                // Device element needs a Name attribute here.
+                // Ignores case but compares the whole name, so "Showmaster2" counts as another
+                // device and only has its module name converted. Every Device element needs a Name
+                // attribute here.
                 if (string.Compare(Device.Attribute("Name").Value, "Showmaster", true) == 0)
                 {
                     ProcessManagerDevice(Device);
+                }
+                else
+                {
+                    ProcessNonManagerDevice(Device);
                 }
             }
 

@@ -45,9 +45,9 @@ namespace SDProfileManager
             bool Result = false;
             try
             {
-                // Only a manifest without InstalledByPluginUUID is rewritten, and an existing mark
-                // is never removed here. Any failure returns false.
-                if (profile.json["InstalledByPluginUUID"] == null)
+                // Only a ticked profile whose manifest lacks InstalledByPluginUUID is rewritten, and
+                // an existing mark is never removed here. Any failure returns false.
+                if (profile.IsLinked && profile.json["InstalledByPluginUUID"] == null)
                 {
                     profile.json["InstalledByPluginUUID"] = "com.elgato.alrotec";
                     profile.json["PreconfiguredName"] = profile.Name;
@@ -193,6 +193,7 @@ namespace SDProfileManager
                     Profiles.Add(profile);
                     LoadProfileManifest(profile);
                 }
+                Profiles.Sort();
             }
         }
 

@@ -321,8 +321,8 @@ namespace velbeVel
                 case "OpenFileDialog":
                     {
                         Microsoft.Win32.OpenFileDialog dialog = new Microsoft.Win32.OpenFileDialog();
-                        bool? result = dialog.ShowDialog();
                         dialog.Multiselect = true;
+                        bool? result = dialog.ShowDialog();
                         if (result == true)
                         {
                             // Cancelling still answers, with an empty array, so the controller
