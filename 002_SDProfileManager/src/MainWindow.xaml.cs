@@ -42,11 +42,12 @@ namespace SDProfileManager
 
         private bool UpdateProfileManifest(Profile profile)
         {
-            bool Result = false;
+            bool Result = true;
             try
             {
                 // Only a ticked profile whose manifest lacks InstalledByPluginUUID is rewritten, and
-                // an existing mark is never removed here. Any failure returns false.
+                // an existing mark is never removed here. Any failure returns false; a profile with
+                // nothing to write returns true.
                 if (profile.IsLinked && profile.json["InstalledByPluginUUID"] == null)
                 {
                     profile.json["InstalledByPluginUUID"] = "com.elgato.alrotec";
@@ -172,7 +173,10 @@ namespace SDProfileManager
         {
             foreach (var process in System.Diagnostics.Process.GetProcesses())
             {
-                if (process.ProcessName.ToLower().Contains("stream") && process.ProcessName.ToLower().Contains("deck")) return true;
+                using (process)
+                {
+                    if (process.ProcessName.ToLower().Contains("stream") && process.ProcessName.ToLower().Contains("deck")) return true;
+                }
             }
             return false;            
         }
@@ -231,19 +235,21 @@ namespace SDProfileManager
 
         private void btnBrowse_Click(object sender, RoutedEventArgs e)
         {            
-            var dialog = new FolderBrowserDialog();
-            dialog.SelectedPath = tbRootFolder.Text;
-            if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+            using (var dialog = new FolderBrowserDialog())
             {
-                if (UpdateRoot(dialog.SelectedPath))
+                dialog.SelectedPath = tbRootFolder.Text;
+                if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    FindProfiles();
-                }
-                else
-                {
-                    // Clearing the list keeps profiles from the previous root from being written
-                    // under the new one.
-                    Profiles.Clear();
+                    if (UpdateRoot(dialog.SelectedPath))
+                    {
+                        FindProfiles();
+                    }
+                    else
+                    {
+                        // Clearing the list keeps profiles from the previous root from being written
+                        // under the new one.
+                        Profiles.Clear();
+                    }
                 }
             }
         }
@@ -278,14 +284,21 @@ namespace SDProfileManager
             try
             {                
                 // Profile manifests are written before the plugin manifest and are not undone if
-                // that later step throws.
+                // that later step throws. A profile manifest that fails is reported once the
+                // plugin manifest has been written.
+                bool profilesUpdated = true;
                 foreach (Profile profile in Profiles)
                 {
-                    UpdateProfileManifest(profile);
+                    if (!UpdateProfileManifest(profile))
+                        profilesUpdated = false;
                 }
-                if (UpdateAlrotecManifest())
+                if (UpdateAlrotecManifest() && profilesUpdated)
                 {
                     SetStatus("strUpdateSuccess");
+                }
+                else
+                {
+                    SetStatus("strUpdateFailed");
                 }
             }
             catch (Exception ex)
