@@ -58,7 +58,6 @@ namespace SDProfileManager
                     {
                         outputFile.Write(json);
                     }
-                    Result = true;
                 }
             }
             catch (Exception ex) 
