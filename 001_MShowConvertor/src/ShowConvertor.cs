@@ -69,7 +69,7 @@ namespace MShowConvertor
                     // "Manager", not just its prefix.
                     if (attrs.Value.Contains("Showmaster"))
                     {
-                        attrs.Value = attrs.Value = "Manager";
+                        attrs.Value = "Manager";
                     }
                 }
             }
@@ -124,7 +124,7 @@ namespace MShowConvertor
         {
             //Manager            
             eventLog("Changing Root Device Name");
-            xDev.Attribute("Name").Value = "Manager"; ;
+            xDev.Attribute("Name").Value = "Manager";
 
             eventLog("Changing Root Device Variable Names");
             var DeviceVariables = xDev.Element("Variables").Elements();
@@ -247,7 +247,7 @@ namespace MShowConvertor
         {
             // Count of leading bytes skipped before the XML and copied back unchanged when
             // CheckHeader is set.
-            System.Int32 fromLegacySize = 1104;
+            int fromLegacySize = 1104;
 
             XElement doc = null;
 

@@ -71,7 +71,7 @@ namespace ManagerProjectConvertorCLI
             try
             {
                 convertor.RunConversion();
-                Console.WriteLine(string.Format("Success"));
+                Console.WriteLine("Success");
             }
             catch (Exception ex)
             {

@@ -1,11 +1,10 @@
 using System;
-using System.Text;
 using MShowConvertor;
 namespace ManagerProjectConvertorCLI
 {
     class ShowConversionManager
     {
-        MShowConvertor.ShowConvertor convertor = new MShowConvertor.ShowConvertor();
+        ShowConvertor convertor = new ShowConvertor();
         public string InputFileName { get; set; }
         public string OutputFileName { get; set; }
         public Boolean ConvertInPlace { get; set; }
