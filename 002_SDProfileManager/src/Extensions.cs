@@ -13,7 +13,7 @@ namespace SDProfileManager
         public static void Sort<T>(this ObservableCollection<T> collection) where T:System.IComparable
         {
             List<T> sorted = collection.OrderBy(x => x).ToList();
-            for (int i = 0; i < sorted.Count(); i++)
+            for (int i = 0; i < sorted.Count; i++)
                 collection.Move(collection.IndexOf(sorted[i]), i);
         }
     }

@@ -155,8 +155,7 @@ namespace SDProfileManager
                     profile.Manifest = sr.ReadToEnd();
                 }
                 profile.json = JsonNode.Parse(profile.Manifest);
-                var name = profile.json["Name"];
-                profile.Name = (string)name;
+                profile.Name = (string)profile.json["Name"];
                 if (profile.json["InstalledByPluginUUID"] != null)
                 {
                     profile.IsLinked = true;
@@ -168,7 +167,7 @@ namespace SDProfileManager
             }
         }
 
-        private bool CheckForScreenDeckApp()
+        private bool CheckForStreamDeckApp()
         {
             foreach (var process in System.Diagnostics.Process.GetProcesses())
             {
@@ -256,7 +255,7 @@ namespace SDProfileManager
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The dialog is modal, and loading continues however it was closed.
-            if (CheckForScreenDeckApp())
+            if (CheckForStreamDeckApp())
             {
                 StreamDeckInfo info = new StreamDeckInfo();
                 info.ShowDialog();

@@ -50,9 +50,8 @@ namespace SDProfileManager
         /// </summary>
         public int CompareTo(object o)
         {
-            Profile p1 = this;
-            Profile p2 = (Profile)o;            
-            return String.Compare(p1.Name, p2.Name);
+            Profile other = (Profile)o;            
+            return String.Compare(Name, other.Name);
         }
     }
 }

@@ -13,7 +13,7 @@ namespace SDProfileManager
         /// <summary>
         /// Matches any running process whose name contains both "stream" and "deck", ignoring case.
         /// </summary>
-        private bool CheckForScreenDeckApp()
+        private bool CheckForStreamDeckApp()
         {
             foreach (var process in System.Diagnostics.Process.GetProcesses())
             {
@@ -30,7 +30,7 @@ namespace SDProfileManager
         private void btnRetry_Click(object sender, RoutedEventArgs e)
         {
             // Retry closes the dialog only once no such process is found; otherwise it stays open.
-            if (!CheckForScreenDeckApp()) this.Close();
+            if (!CheckForStreamDeckApp()) this.Close();
         }
     }
 }
