@@ -243,8 +243,7 @@ namespace velbeVel
             this.Dispatcher.Invoke((Action)(() =>
                 {
                     //find the control for the update
-                    UIElement control = null;
-                    control = (UIElement)requestWindow.FindName(incomingUpdate.control);
+                    UIElement control = (UIElement)requestWindow.FindName(incomingUpdate.control);
                     if (control == null)
                     {
                         FireMessage(incomingUpdate.control, "Event", "Error", "Control not found");
@@ -284,7 +283,7 @@ namespace velbeVel
                                 // A plain string is taken as a relative or absolute path and
                                 // wrapped in a BitmapImage. Any other value must already be an
                                 // ImageSource.
-                                if(incomingUpdate.value.GetType() == Type.GetType("System.String")) //path does not include scheme
+                                if(incomingUpdate.value.GetType() == typeof(string)) //path does not include scheme
                                 {
                                     BitmapImage bitmap = new BitmapImage();
                                     bitmap.BeginInit();
@@ -380,8 +379,7 @@ namespace velbeVel
                                 // Entries are added as ListBoxItem because UpdateItemsControlState
                                 // casts every item to ListBoxItem when it reports the list.
                                 ListBoxItem item = new ListBoxItem { Content = incomingEvent.value.ToString() };
-                                ItemsControl control = null;
-                                control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
+                                ItemsControl control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
                                 if (control == null)
                                 {
                                     FireMessage(incomingEvent.control, "Event", "Error", "Control not found");
@@ -403,12 +401,10 @@ namespace velbeVel
                     {
                         this.Dispatcher.Invoke((Action)delegate()
                             {
-                                ItemsControl control = null;
                                 ListBoxItem item = new ListBoxItem();
                                 item.Content = incomingEvent.value.ToString();
 
-                                control = null;
-                                control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
+                                ItemsControl control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
                                 if (control == null)
                                 {
                                     FireMessage(incomingEvent.control, "Event", "Error", "Control not found");
@@ -431,8 +427,7 @@ namespace velbeVel
                     {
                         this.Dispatcher.Invoke((Action)delegate()
                             {
-                                ItemsControl control = null;
-                                control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
+                                ItemsControl control = (ItemsControl)requestWindow.FindName(incomingEvent.control);
                                 if (control == null)
                                 {
                                     FireMessage(incomingEvent.control, "Event", "Error", "Control not found");
@@ -466,8 +461,7 @@ namespace velbeVel
                     {
                         this.Dispatcher.Invoke((Action)delegate()
                             {
-                                UIElement control = null;
-                                control = (UIElement)requestWindow.FindName(incomingEvent.control);
+                                UIElement control = (UIElement)requestWindow.FindName(incomingEvent.control);
                                 if (control == null)
                                 {
                                     FireMessage(incomingEvent.control, "Event", "Error", "Control not found");
@@ -576,11 +570,10 @@ namespace velbeVel
 
 
         //a secondary FireMessage
-        private void FireMessage(string source, string type, object key)
+        private void FireMessage(string source, string type, string key)
         {
-            // key must be a string or null, or the cast throws. The value is an empty object,
-            // serialized as {}.
-            FireMessage(source, type, (string)key, new object());
+            // The value is an empty object, serialized as {}.
+            FireMessage(source, type, key, new object());
         }
 
         private void Application_Exit(object sender, ExitEventArgs e)
