@@ -167,18 +167,6 @@ namespace SDProfileManager
             }
         }
 
-        private bool CheckForStreamDeckApp()
-        {
-            foreach (var process in System.Diagnostics.Process.GetProcesses())
-            {
-                using (process)
-                {
-                    if (process.ProcessName.ToLower().Contains("stream") && process.ProcessName.ToLower().Contains("deck")) return true;
-                }
-            }
-            return false;            
-        }
-
         private void FindProfiles()
         {
             // Clearing discards any ticks that have not been saved yet.
@@ -255,7 +243,7 @@ namespace SDProfileManager
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             // The dialog is modal, and loading continues however it was closed.
-            if (CheckForStreamDeckApp())
+            if (StreamDeckInfo.CheckForStreamDeckApp())
             {
                 StreamDeckInfo info = new StreamDeckInfo();
                 info.ShowDialog();

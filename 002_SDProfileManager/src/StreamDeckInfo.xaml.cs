@@ -13,11 +13,14 @@ namespace SDProfileManager
         /// <summary>
         /// Matches any running process whose name contains both "stream" and "deck", ignoring case.
         /// </summary>
-        private bool CheckForStreamDeckApp()
+        internal static bool CheckForStreamDeckApp()
         {
             foreach (var process in System.Diagnostics.Process.GetProcesses())
             {
-                if (process.ProcessName.ToLower().Contains("stream") && process.ProcessName.ToLower().Contains("deck")) return true;
+                using (process)
+                {
+                    if (process.ProcessName.ToLower().Contains("stream") && process.ProcessName.ToLower().Contains("deck")) return true;
+                }
             }
             return false;
         }
